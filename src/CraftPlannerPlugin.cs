@@ -82,9 +82,9 @@ public class CraftPlannerPlugin : BaseUnityPlugin
         _ui?.Close();
         _ui = null;
 
-        // UnpatchSelf removes only patches registered under this Guid, leaving other mods' patches
-        // in place.
-        _harmony?.UnpatchSelf();
+        // UnpatchAll(Guid) removes only patches registered under this Guid, leaving other mods'
+        // patches in place.
+        _harmony?.UnpatchAll(Guid);
         _harmony = null;
     }
 }
