@@ -901,7 +901,8 @@ namespace CraftPlanner
 
             GUI.backgroundColor = oldBg;
 
-            if (clicked != current) Rebuild();
+            // The new amount is stored before Rebuild, so the tree is built for it.
+            if (clicked != current) { _target = clicked; Rebuild(); }
 
             return clicked;
         }
