@@ -452,9 +452,9 @@ namespace CraftPlanner
                     if (qty <= 0) continue;
 
                     string itemKey = req.m_resItem.m_itemData.m_shared.m_name;
-                    // The same quality is passed down, so sub-recipes are also evaluated with
-                    // GetAmount at the selected quality.
-                    MatNode child = Expand(itemKey, qty * runs, quality, data, path, depth + 1);
+                    // The selected quality applies to this recipe only: the materials are crafted at
+                    // quality 1, so sub-recipes are evaluated with GetAmount(1).
+                    MatNode child = Expand(itemKey, qty * runs, 1, data, path, depth + 1);
 
                     node.Children.Add(child);
                 }
