@@ -98,13 +98,9 @@ namespace BepInEx.Configuration
 
     public class ConfigDescription
     {
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
-        {
-            Description = description;
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null) =>
             AcceptableValues = acceptableValues;
-        }
 
-        public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
     }
 

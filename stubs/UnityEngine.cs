@@ -22,7 +22,7 @@ namespace UnityEngine
     {
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Engine.Live<T>();
 
-        public static void Destroy(Object obj) => Engine.Destroy(obj as GameObject ?? (obj as Component)?.gameObject);
+        public static void Destroy(Object obj) => Engine.Destroy(obj as GameObject);
     }
 
     public static class Resources
