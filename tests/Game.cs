@@ -37,9 +37,10 @@ public sealed class Game : IDisposable
 
     public List<string> Frame() => Engine.Frame();
 
-    public List<string> Key(KeyCode key = KeyCode.F6)
+    /// <summary>Presses the toggle key, F6, for one frame.</summary>
+    public List<string> Key()
     {
-        Engine.KeyDown(key);
+        Engine.KeyDown(KeyCode.F6);
         return Frame();
     }
 

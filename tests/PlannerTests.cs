@@ -137,7 +137,7 @@ public class JobTests
         Assert.Contains("  Stone  ×4 #CCE0FF  have 20 #9EF29E", forge);
         Assert.Contains("Copper ore   5 / 6 #FFC76B", forge);
 
-        Player.m_localPlayer.transform.position = new UnityEngine.Vector3(100f, 0f, 0f);
+        Player.m_localPlayer.transform.position = new Vector3(100f, 0f, 0f);
         Assert.Contains("Copper ore   5 / 6 #FFC76B", game.Frame());
 
         List<string> moved = game.Click("Rescan containers");
@@ -149,10 +149,10 @@ public class JobTests
     public void WhileTheWindowIsOpenTheCameraStaysAndTheInventoryCountsAsOpen()
     {
         using Game game = new Game(Game.SampleWorld);
-        GameCamera camera = UnityEngine.Object.FindObjectsByType<GameCamera>(UnityEngine.FindObjectsSortMode.None)[0];
+        GameCamera camera = UnityEngine.Object.FindObjectsByType<GameCamera>(FindObjectsSortMode.None)[0];
         game.Open();
 
-        Player.m_localPlayer.transform.position = new UnityEngine.Vector3(5f, 0f, 0f);
+        Player.m_localPlayer.transform.position = new Vector3(5f, 0f, 0f);
         game.Frame();
         Assert.Equal(0f, camera.transform.position.x);
         Assert.True(InventoryGui.IsVisible());
