@@ -34,8 +34,8 @@ public class CraftPlannerPlugin : BaseUnityPlugin
         DecomposeProcessing = Config.Bind("General", "DecomposeProcessing", true,
             "Show smelted bars and milled goods as their source material (ore, barley).");
         UiLanguage = Config.Bind("General", "UiLanguage", "auto",
-            new BepInEx.Configuration.ConfigDescription("UI language: auto (follow the game), en or ru.",
-                new BepInEx.Configuration.AcceptableValueList<string>("auto", "en", "ru")));
+            new ConfigDescription("UI language: auto (follow the game), en or ru.",
+                new AcceptableValueList<string>("auto", "en", "ru")));
 
         // Refresh reads UiLanguage, so it must run after the bind above. Before the bind the entry
         // is null and Refresh falls back to "auto".
