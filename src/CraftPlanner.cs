@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
-using BepInEx;
-using BepInEx.Configuration;
-using BepInEx.Logging;
 using HarmonyLib;
 using UnityEngine;
 
@@ -697,7 +693,7 @@ namespace CraftPlanner
                 InitStyles();
                 // GUILayout.Window returns the moved or resized rect. Assigning it back is what
                 // keeps a dragged window in place.
-                _rect = GUILayout.Window(WindowId, _rect, DrawWindow, Strings.T("Title") + "  v0.1.0");
+                _rect = GUILayout.Window(WindowId, _rect, DrawWindow, Strings.T("Title") + "  v" + CraftPlannerPlugin.Version);
             }
             catch (Exception e)
             {
